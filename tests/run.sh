@@ -28,6 +28,7 @@ check "NewRecord long remark" "$(call NewRecord "$rec$(printf %200s | tr ' ' x)&
   "{\"code\":\"2004\",\"remark\":\"数据库异常Data too long for column 'remark' at row 1\"}"
 call Login 'id=1001&pwd=secret' > /dev/null
 check "NewRecord old uuid" "$(call NewRecord "$rec&uuid=$uuid")" '{"code":"2003","remark":"非法操作！"}'
+check "NewRecord never logged in" "$(call NewRecord "${rec/1001/1002}&uuid=")" '{"code":"2003","remark":"非法操作！"}'
 
 sql "DELETE FROM record; INSERT INTO record VALUES ('1001','2000-01-01 08:00','x','sick','a','2','2026-01-01','x'),
   ('1001','2000-01-03 08:00','x','sick','b','1','2026-01-03','x'), ('1001','2099-01-01 08:00','x','sick','c','2','2026-01-02','x'),
