@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MySql.Data.MySqlClient;
 using System;
 using System.Data;
+using System.Web;
 using System.Web.Script.Serialization;
 using System.Configuration;
 
@@ -93,10 +94,10 @@ namespace Leave
                 for (int j = 0; j<colNameList.Count; j++) {
                     dt.Rows[i]["status"] = ChangeStatus(dt.Rows[i]["start"].ToString(),dt.Rows[i]["status"].ToString());
                     if (j < colNameList.Count -1) {
-                        sum = sum +  "\"" + colNameList[j] + "\":\"" + dt.Rows[i][j] + "\",";
+                        sum = sum +  "\"" + colNameList[j] + "\":\"" + HttpUtility.JavaScriptStringEncode(dt.Rows[i][j].ToString()) + "\",";
 
                     }else {
-                        sum =  sum +  "\"" + colNameList[j] + "\":\"" + dt.Rows[i][j] + "\"";
+                        sum =  sum +  "\"" + colNameList[j] + "\":\"" + HttpUtility.JavaScriptStringEncode(dt.Rows[i][j].ToString()) + "\"";
                     }
                 }
                 if (i < dt.Rows.Count -1) {
@@ -111,7 +112,10 @@ namespace Leave
         private static string ChangeStatus(string startTime,string status)
         {  //比较当前时间跟请假开始时间
            DateTime dtNow = System.DateTime.Now;
-           DateTime dtStart = Convert.ToDateTime(startTime);
+           DateTime dtStart;
+           if (!DateTime.TryParse(startTime, out dtStart)){
+               return status;
+           }
            if (DateTime.Compare(dtNow,dtStart)>0 && status == "2"){
                return "3";
            }
@@ -131,9 +135,9 @@ namespace Leave
                 List<string> colNameList = MakeColNameList(dt);
                 for (int i = 0; i<colNameList.Count; i++){
                     if (i < colNameList.Count -1) {
-                        head = head + "\"" + colNameList[i] + "\":\"" + dt.Rows[0][i] + "\",";
+                        head = head + "\"" + colNameList[i] + "\":\"" + HttpUtility.JavaScriptStringEncode(dt.Rows[0][i].ToString()) + "\",";
                     }else {
-                        head = head  + "\"" + colNameList[i] + "\":\"" + dt.Rows[0][i] + "\"";
+                        head = head  + "\"" + colNameList[i] + "\":\"" + HttpUtility.JavaScriptStringEncode(dt.Rows[0][i].ToString()) + "\"";
                     }
                 }
                 return "{" + head + "}";

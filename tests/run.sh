@@ -39,5 +39,10 @@ check "QueryRecord empty id" "$(call QueryRecord id=)" fail
 check QueryAllRecord "$(call QueryAllRecord)" "[$(row 1002 2099-01-01 d 1 4),$mine]"
 check QueryAllStudent "$(call QueryAllStudent)" '[{"id":"1001","name":"Li Lei"},{"id":"1002","name":"Han Meimei"}]'
 
+sql "UPDATE record SET start='soon 08:00', remark='\"x\\\\<b>' WHERE id='1002'; UPDATE student SET name='\"Han\\\\' WHERE id='1002'"
+check "QueryRecord quote, start no date" "$(call QueryRecord id=1002)" "[$(row 1002 soon '\"x\\\u003cb\u003e' 1 4)]"
+out=$(call Login 'id=1002&pwd=secret2')
+check "Login quoted name" "${out%,\"uuid\"*}" '{"code":"1001","remark":" ","id":"1002","name":"\"Han\\"'
+
 echo "$passed passed, $failed failed"
 [ $failed == 0 ]
