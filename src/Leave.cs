@@ -35,28 +35,23 @@ namespace Leave
                             new MySqlParameter("@remark", remark),
                             new MySqlParameter("@created", timeNow),
                             new MySqlParameter("@updated", timeNow));
-                        string jsonStr2 = DBHelper.AddNewRecordJson(2001, "success");
-                        WriteText2Context(jsonStr2);
+                        WriteText2Context(DBHelper.AddNewRecordJson(2001, "success"));
                     }    
                 catch (System.Threading.ThreadAbortException ){
                     ;} 
                 catch (MySqlException ex) /*数据库插入异常*/ {
-                        string jsonStr3 =  DBHelper.AddNewRecordJson(2004, "数据库异常" + ex.Message);
-                        WriteText2Context(jsonStr3);
+                        WriteText2Context(DBHelper.AddNewRecordJson(2004, "数据库异常" + ex.Message));
                     }
 
                 } else if (count == 0) {
-                string jsonStr4 = DBHelper.AddNewRecordJson(2003, "非法操作！");
-                WriteText2Context(jsonStr4);
+                WriteText2Context(DBHelper.AddNewRecordJson(2003, "非法操作！"));
                 }else{
-                string jsonStr5 = DBHelper.AddNewRecordJson(2002, "数据库错误，请联系开发人员");
-                WriteText2Context(jsonStr5);
+                WriteText2Context(DBHelper.AddNewRecordJson(2002, "数据库错误，请联系开发人员"));
                 }
           } catch (System.Threading.ThreadAbortException ){
               ;
           } catch (MySqlException ex) /*数据库查询异常*/ {
-                string jsonStr6 = DBHelper.AddNewRecordJson(2002, "数据库异常" + ex.Message);
-                WriteText2Context(jsonStr6);
+                WriteText2Context(DBHelper.AddNewRecordJson(2002, "数据库异常" + ex.Message));
          }
 
         }
