@@ -156,9 +156,9 @@ namespace Leave
         }
 
         //制作Json
-        public static string AddNewRecordJson(int status,string remark)
+        public static string AddNewRecordJson(int code,string remark)
         {
-            string head = "\"code\":" + "\"" + status + "\"" + ",\"remark\":" + "\"" + remark + "\""; 
+            string head = "\"code\":" + "\"" + code + "\"" + ",\"remark\":" + "\"" + remark + "\""; 
             return "{" + head + "}";
         }
 
